@@ -16,8 +16,8 @@ namespace eCommerceProductGrid.UserControls
         #region Fields
 
         /// <summary>
-        /// Set in PageIndexChanging before DataBound runs, so the results label uses the new page;
-        /// it resets to 0 on each request.
+        /// The page shown, for the results label; DataBound takes it from the grid's own page index,
+        /// which also holds it across page size changes and other postbacks.
         /// </summary>
         private int pagingIndex;
 
@@ -96,6 +96,7 @@ namespace eCommerceProductGrid.UserControls
                 // Example: page 2 (index 1), size 10, 25 items gives "Results 11 - 20 of 25"; on
                 // page 3 the end is capped at 25.
                 int totalResults = GridRecordCount();
+                pagingIndex = gridBicycles.PageIndex;
 
                 int endResults = (pagingIndex + 1) * gridBicycles.PageSize;
 
