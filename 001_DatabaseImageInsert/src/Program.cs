@@ -3,6 +3,7 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Configuration;
 using System.Drawing;
+using System.Linq;
 
 namespace DatabaseImageInsert {
     /// <summary>
@@ -10,14 +11,12 @@ namespace DatabaseImageInsert {
     /// </summary>
     class Program {
         public string GetMimeContentType(string filename) {
-            // The extension is everything after the first dot, so "a.b.png" yields "b.png" and
-            // throws. The comparison is case sensitive, so "JPG" also throws, which aborts the
-            // whole import.
-            int indexer = filename.IndexOf('.');
+            // The extension is everything after the last dot, in any case: "a.b.PNG" yields "png".
+            int indexer = filename.LastIndexOf('.');
             string extension = filename.Substring(indexer + 1, filename.Length - indexer - 1);
             string MimeType = string.Empty;
 
-            switch (extension) {
+            switch (extension.ToLowerInvariant()) {
                 case "jpg":
                     MimeType = "image/jpeg";
                     break;
@@ -65,8 +64,8 @@ namespace DatabaseImageInsert {
                     // they are enlisted.
                     updateCommand.Transaction = pTrans;
 
-                    //Read all file in GridImages
-                    foreach (FileInfo image in images.GetFiles()) {
+                    //Read all file in GridImages, in ordinal name order (GetFiles gives directory order)
+                    foreach (FileInfo image in images.GetFiles().OrderBy(file => file.Name, StringComparer.Ordinal)) {
                         //Check thumb folder don't insert to database
                         if (image.Name != "Thumbs.db") {
                             //Clear parameter
@@ -86,12 +85,10 @@ namespace DatabaseImageInsert {
                             byte[] imageInformation = memStream.ToArray();
 
                             //Images named "small" go to the grid page columns, all others to the product page columns
-                            int pageIndex = image.Name.IndexOf('.');
-                            // Takes the five characters just before the first dot.
-                            // "bike1small.jpg" gives "small" and goes to the grid columns. A name
-                            // with fewer than five characters before the first dot makes Substring
-                            // throw, which rolls back the whole import.
-                            if (image.Name.Substring(pageIndex - 5, 5).ToLower() == "small") {
+                            int pageIndex = image.Name.LastIndexOf('.');
+                            // Tests the part of the name before the extension's dot:
+                            // "bike1small.jpg" ends with "small" and goes to the grid columns.
+                            if (image.Name.Substring(0, pageIndex).ToLower().EndsWith("small")) {
                                 updateCommand.CommandText = @"UPDATE BicycleProduct
                                                             SET GridPageImage = @GridPageImage, GridPageImageName = @GridPageImageName,
                                                             ImageContentType = @ImageContentType WHERE ProductId = @ProductId";
@@ -136,9 +133,8 @@ namespace DatabaseImageInsert {
                             // Every second processed file advances the product id, so the pair for
                             // ProductId 1 is the first two files, ProductId 2 the next two, and so
                             // on. With files A, B, C, D: A and B update product 1, C and D update
-                            // product 2. This depends on GetFiles returning each product's two
-                            // pictures next to each other, and Thumbs.db is excluded so it does
-                            // not shift the count.
+                            // product 2. The name order keeps each product's two pictures next to
+                            // each other, and Thumbs.db is excluded so it does not shift the count.
                             if (++fileIndex % 2 == 0) {
                                 recordIndexer += 1;
                             }
