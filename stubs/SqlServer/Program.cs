@@ -399,40 +399,23 @@ namespace SqlServerStandIn
             }
         }
 
-        /// <summary>Reads a TYPE_INFO and returns the reader of a value of that type.</summary>
+        /// <summary>Reads a TYPE_INFO of the types SqlClient sends here (int, char and binary kinds, image)
+        /// and returns the reader of a value of that type.</summary>
         static Func<BinaryReader, object> ReadTypeInfo(BinaryReader r)
         {
             byte type = r.ReadByte();
             switch (type)
             {
-                case 0x26: case 0x68: case 0x6D: case 0x24: // INTN, BITN, FLTN, GUID
+                case 0x26: // INTN
                     r.ReadByte();
                     return v =>
                     {
                         byte[] b = v.ReadBytes(v.ReadByte());
-                        return b.Length switch
-                        {
-                            0 => DBNull.Value,
-                            1 => b[0],
-                            2 => BitConverter.ToInt16(b),
-                            4 => type == 0x6D ? BitConverter.ToSingle(b) : BitConverter.ToInt32(b),
-                            8 => type == 0x6D ? BitConverter.ToDouble(b) : BitConverter.ToInt64(b),
-                            _ => new Guid(b),
-                        };
-                    };
-                case 0x6A: case 0x6C: // DECIMALN, NUMERICN
-                    r.ReadByte(); r.ReadByte();
-                    byte scale = r.ReadByte();
-                    return v =>
-                    {
-                        byte[] b = v.ReadBytes(v.ReadByte());
-                        if (b.Length == 0) return DBNull.Value;
-                        decimal d = (decimal)new BigInteger(b.AsSpan(1), isUnsigned: true) / (decimal)Math.Pow(10, scale);
-                        return b[0] == 0 ? -d : d;
+                        return b.Length == 0 ? DBNull.Value : b.Length == 8 ? BitConverter.ToInt64(b) : BitConverter.ToInt32(b);
                     };
                 case 0xA5: case 0xAD: case 0xA7: case 0xAF: case 0xE7: case 0xEF: // var/fixed binary and char
                     ushort maxLength = r.ReadUInt16();
-                    if (type > 0xA6) r.ReadBytes(5);
+                    if (type != 0xA5 && type != 0xAD) r.ReadBytes(5); // collation
                     return v =>
                     {
                         byte[] b;
@@ -452,13 +435,12 @@ namespace SqlServerStandIn
                         }
                         return Decode(type, b);
                     };
-                case 0x22: case 0x23: case 0x63: // IMAGE, TEXT, NTEXT
+                case 0x22: // IMAGE
                     r.ReadInt32();
-                    if (type != 0x22) r.ReadBytes(5);
                     return v =>
                     {
                         int length = v.ReadInt32();
-                        return length < 0 ? DBNull.Value : Decode(type, v.ReadBytes(length));
+                        return length < 0 ? DBNull.Value : v.ReadBytes(length);
                     };
                 default:
                     throw new NotSupportedException("parameter type 0x" + type.ToString("X2"));
@@ -467,8 +449,8 @@ namespace SqlServerStandIn
 
         static object Decode(byte type, byte[] b)
         {
-            if (type == 0xE7 || type == 0xEF || type == 0x63) return Encoding.Unicode.GetString(b);
-            if (type == 0xA7 || type == 0xAF || type == 0x23) return Latin1.GetString(b);
+            if (type == 0xE7 || type == 0xEF) return Encoding.Unicode.GetString(b);
+            if (type == 0xA7 || type == 0xAF) return Latin1.GetString(b);
             return b;
         }
 

@@ -15,9 +15,9 @@
             <h3><%# Eval("LinkTitle") %></h3>
             <p><%# Eval("BrandName") %> <%# Eval("ModelName") %>, <%# Eval("Color") %>, <%# Eval("Weight", "{0:0.0} lb") %></p>
             <p>Price <%# Eval("ListPrice", "{0:C}") %>, MSRP <%# Eval("MSRP", "{0:C}") %>, you save <%# Eval("Savings", "{0:C}") %></p>
-            <asp:ImageButton ID="DisplayButton" runat="server" ImageUrl="~/Images/view.png" AlternateText="View"
+            <asp:ImageButton ID="DisplayButton" runat="server" ImageUrl="~/Images/view.png" AlternateText="View" ToolTip="View"
                 CommandName="DISPLAY" CommandArgument='<%# Eval("ProductID") %>' OnCommand="ImageButton_Command" />
-            <asp:ImageButton ID="RemoveButton" runat="server" ImageUrl="~/Images/remove.png" AlternateText="Remove"
+            <asp:ImageButton ID="RemoveButton" runat="server" ImageUrl="~/Images/remove.png" AlternateText="Remove" ToolTip="Remove"
                 CommandName="REMOVE" CommandArgument='<%# Eval("ProductID") %>' OnCommand="ImageButton_Command" />
         </td>
     </ItemTemplate>
