@@ -136,18 +136,8 @@ namespace SqlServerStandIn
             return true;
         }
 
-        bool ReadExactly(byte[] buffer)
-        {
-            int read = 0;
-            while (read < buffer.Length)
-            {
-                int n = stream.Read(buffer, read, buffer.Length - read);
-                if (n == 0)
-                    return false;
-                read += n;
-            }
-            return true;
-        }
+        bool ReadExactly(byte[] buffer) =>
+            stream.ReadAtLeast(buffer, buffer.Length, throwOnEndOfStream: false) == buffer.Length;
 
         void Send(byte[] data)
         {
