@@ -15,8 +15,7 @@ namespace Tests
         {
             var page = new BicycleProductDB().GetBicycleGridDetails("ListPrice DESC", 2, 3);
 
-            Assert.Equal(new[] { 3, 4, 5 }, page.Select(p => p.ProductID).OrderBy(id => id));
-            Assert.Equal(page.Select(p => p.ListPrice).OrderByDescending(price => price), page.Select(p => p.ListPrice));
+            Assert.Equal(new[] { 3, 9, 8 }, page.Select(p => p.ProductID));
             Assert.Equal(12, BicycleProductDB.CountBicycles());
         }
 

@@ -54,14 +54,20 @@ namespace Tests
             int[] shown = ProductIds(resized);
             Assert.NotEmpty(shown);
             Assert.Equal($"Results {shown.First()} - {shown.Last()} of 12", Results(resized));
+
+            string last = Event(first, Grid, "Page$3");
+            string all = Event(last, "ProductGrid$GridPageNumberList", "", "ProductGrid$GridPageNumberList", "20");
+            Assert.Equal(Enumerable.Range(1, 12), ProductIds(all));
+            Assert.Equal("Results 1 - 12 of 12", Results(all));
         }
 
         [Fact]
-        public void SortingOrdersTheRowsOfThePageShown()
+        public void SortingOrdersTheWholeCatalogueBeforeItIsPaged()
         {
             string sorted = Event(Get(""), Grid, "Sort$ListPrice");
+            Assert.Equal(new[] { 5, 11, 7, 10, 4 }, ProductIds(sorted));
 
-            Assert.Equal(new[] { 5, 4, 1, 2, 3 }, ProductIds(sorted));
+            Assert.Equal(new[] { 1, 2, 8, 9, 3 }, ProductIds(Event(sorted, Grid, "Page$2")));
         }
 
         [Fact]

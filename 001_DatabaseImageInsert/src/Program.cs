@@ -73,74 +73,71 @@ namespace DatabaseImageInsert {
 
                             //Variable
                             MemoryStream memStream = new MemoryStream();
-                            // Bitmap keeps the source file locked until it is disposed. If an
-                            // exception is thrown before the Dispose call below, the lock is held
-                            // until finalization.
-                            Bitmap bitmap = new Bitmap(image.FullName);
+                            // Bitmap keeps the source file locked until it is disposed; the using block
+                            // disposes it even when a later step throws.
+                            using (Bitmap bitmap = new Bitmap(image.FullName)) {
 
-                            //Memory steam save bitmap instead of file to database
-                            bitmap.Save(memStream, bitmap.RawFormat);
+                                //Memory steam save bitmap instead of file to database
+                                bitmap.Save(memStream, bitmap.RawFormat);
 
-                            //Save data to varbinary data type in datatbase
-                            byte[] imageInformation = memStream.ToArray();
+                                //Save data to varbinary data type in datatbase
+                                byte[] imageInformation = memStream.ToArray();
 
-                            //Images named "small" go to the grid page columns, all others to the product page columns
-                            int pageIndex = image.Name.LastIndexOf('.');
-                            // Tests the part of the name before the extension's dot:
-                            // "bike1small.jpg" ends with "small" and goes to the grid columns.
-                            if (image.Name.Substring(0, pageIndex).ToLower().EndsWith("small")) {
-                                updateCommand.CommandText = @"UPDATE BicycleProduct
-                                                            SET GridPageImage = @GridPageImage, GridPageImageName = @GridPageImageName,
-                                                            ImageContentType = @ImageContentType WHERE ProductId = @ProductId";
+                                //Images named "small" go to the grid page columns, all others to the product page columns
+                                int pageIndex = image.Name.LastIndexOf('.');
+                                // Tests the part of the name before the extension's dot:
+                                // "bike1small.jpg" ends with "small" and goes to the grid columns.
+                                if (image.Name.Substring(0, pageIndex).ToLower().EndsWith("small")) {
+                                    updateCommand.CommandText = @"UPDATE BicycleProduct
+                                                                SET GridPageImage = @GridPageImage, GridPageImageName = @GridPageImageName,
+                                                                ImageContentType = @ImageContentType WHERE ProductId = @ProductId";
 
-                                updateCommand.Parameters.Add("@GridPageImage", System.Data.SqlDbType.Image);
-                                updateCommand.Parameters["@GridPageImage"].Value = imageInformation;
-
-
-                                // A varchar(25) parameter means file names longer than 25
-                                // characters are truncated or rejected by the server.
-                                updateCommand.Parameters.Add("@GridPageImageName", System.Data.SqlDbType.VarChar, 25);
-                                updateCommand.Parameters["@GridPageImageName"].Value = image.Name;
-
-                                updateCommand.Parameters.Add("@ImageContentType", System.Data.SqlDbType.VarChar, 15);
-                                updateCommand.Parameters["@ImageContentType"].Value = GetMimeContentType(image.Name);
-                            } else {
-                                updateCommand.CommandText = @"UPDATE BicycleProduct
-                                                            SET ProductPageImage = @ProductPageImage,
-                                                            ProductPageImageName = @ProductPageImageName, ImageContentType = @ImageContentType
-                                                            WHERE ProductId = @ProductId";
-
-                                updateCommand.Parameters.Add("@ProductPageImage", System.Data.SqlDbType.Image);
-                                updateCommand.Parameters["@ProductPageImage"].Value = imageInformation;
+                                    updateCommand.Parameters.Add("@GridPageImage", System.Data.SqlDbType.Image);
+                                    updateCommand.Parameters["@GridPageImage"].Value = imageInformation;
 
 
-                                updateCommand.Parameters.Add("@ProductPageImageName", System.Data.SqlDbType.VarChar, 25);
-                                updateCommand.Parameters["@ProductPageImageName"].Value = image.Name;
+                                    // A varchar(25) parameter means file names longer than 25
+                                    // characters are truncated or rejected by the server.
+                                    updateCommand.Parameters.Add("@GridPageImageName", System.Data.SqlDbType.VarChar, 25);
+                                    updateCommand.Parameters["@GridPageImageName"].Value = image.Name;
 
-                                updateCommand.Parameters.Add("@ImageContentType", System.Data.SqlDbType.VarChar, 15);
-                                updateCommand.Parameters["@ImageContentType"].Value = GetMimeContentType(image.Name);
+                                    updateCommand.Parameters.Add("@ImageContentType", System.Data.SqlDbType.VarChar, 15);
+                                    updateCommand.Parameters["@ImageContentType"].Value = GetMimeContentType(image.Name);
+                                } else {
+                                    updateCommand.CommandText = @"UPDATE BicycleProduct
+                                                                SET ProductPageImage = @ProductPageImage,
+                                                                ProductPageImageName = @ProductPageImageName, ImageContentType = @ImageContentType
+                                                                WHERE ProductId = @ProductId";
+
+                                    updateCommand.Parameters.Add("@ProductPageImage", System.Data.SqlDbType.Image);
+                                    updateCommand.Parameters["@ProductPageImage"].Value = imageInformation;
+
+
+                                    updateCommand.Parameters.Add("@ProductPageImageName", System.Data.SqlDbType.VarChar, 25);
+                                    updateCommand.Parameters["@ProductPageImageName"].Value = image.Name;
+
+                                    updateCommand.Parameters.Add("@ImageContentType", System.Data.SqlDbType.VarChar, 15);
+                                    updateCommand.Parameters["@ImageContentType"].Value = GetMimeContentType(image.Name);
+                                }
+
+                                // This is added after the branch so both UPDATE statements share one
+                                // ProductId parameter. The Clear call above stops parameters from the
+                                // previous file from piling up.
+                                updateCommand.Parameters.Add("@ProductId", System.Data.SqlDbType.Int);
+                                updateCommand.Parameters["@ProductId"].Value = recordIndexer;
+
+                                //Execute SQL Command
+                                updateCommand.ExecuteNonQuery();
+
+                                // Every second processed file advances the product id, so the pair for
+                                // ProductId 1 is the first two files, ProductId 2 the next two, and so
+                                // on. With files A, B, C, D: A and B update product 1, C and D update
+                                // product 2. The name order keeps each product's two pictures next to
+                                // each other, and Thumbs.db is excluded so it does not shift the count.
+                                if (++fileIndex % 2 == 0) {
+                                    recordIndexer += 1;
+                                }
                             }
-
-                            // This is added after the branch so both UPDATE statements share one
-                            // ProductId parameter. The Clear call above stops parameters from the
-                            // previous file from piling up.
-                            updateCommand.Parameters.Add("@ProductId", System.Data.SqlDbType.Int);
-                            updateCommand.Parameters["@ProductId"].Value = recordIndexer;
-
-                            //Execute SQL Command
-                            updateCommand.ExecuteNonQuery();
-
-                            // Every second processed file advances the product id, so the pair for
-                            // ProductId 1 is the first two files, ProductId 2 the next two, and so
-                            // on. With files A, B, C, D: A and B update product 1, C and D update
-                            // product 2. The name order keeps each product's two pictures next to
-                            // each other, and Thumbs.db is excluded so it does not shift the count.
-                            if (++fileIndex % 2 == 0) {
-                                recordIndexer += 1;
-                            }
-
-                            //Free resource object
-                            bitmap.Dispose();
                         }
                     }
 

@@ -40,11 +40,17 @@ SELECT COUNT(*) FROM BicycleProduct;
 GO
 CREATE PROCEDURE GetAllProductsPaged
     @Start int,
-    @Count int
+    @Count int,
+    @SortExpression varchar(64) = ''
 AS
-SELECT * FROM (SELECT *, ROW_NUMBER() OVER (ORDER BY ProductID) AS RowNumber FROM BicycleProductGrid) AS Numbered
+SELECT * FROM (SELECT *, ROW_NUMBER() OVER (ORDER BY
+        CASE @SortExpression WHEN 'LinkTitle' THEN LinkTitle WHEN 'BrandName' THEN BrandName WHEN 'ModelName' THEN ModelName WHEN 'Color' THEN Color END,
+        CASE @SortExpression WHEN 'LinkTitle DESC' THEN LinkTitle WHEN 'BrandName DESC' THEN BrandName WHEN 'ModelName DESC' THEN ModelName WHEN 'Color DESC' THEN Color END DESC,
+        CASE @SortExpression WHEN 'Weight' THEN Weight WHEN 'ListPrice' THEN ListPrice WHEN 'MSRP' THEN MSRP WHEN 'Savings' THEN Savings WHEN 'PercentSaved' THEN PercentSaved END,
+        CASE @SortExpression WHEN 'Weight DESC' THEN Weight WHEN 'ListPrice DESC' THEN ListPrice WHEN 'MSRP DESC' THEN MSRP WHEN 'Savings DESC' THEN Savings WHEN 'PercentSaved DESC' THEN PercentSaved END DESC,
+        ProductID) AS RowNumber FROM BicycleProductGrid) AS Numbered
 WHERE RowNumber > @Start AND RowNumber <= @Start + @Count
-ORDER BY ProductID;
+ORDER BY RowNumber;
 GO
 CREATE PROCEDURE GetProductDetailsByProductID
     @ProductID int

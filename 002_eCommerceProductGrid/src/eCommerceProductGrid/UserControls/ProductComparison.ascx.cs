@@ -57,10 +57,11 @@ namespace eCommerceProductGrid.UserControls
                  {
                      for(int i = 0; i < values.Length; i++)
                      {
-                          // Every query string value under any key is taken as an ID, so a
-                          // non-numeric value throws a FormatException.
-                          int productID = Convert.ToInt32(Server.HtmlEncode(values[i]));
-                          queryArgs.Add(productID);
+                          // Every numeric query string value under any key is taken as an ID;
+                          // other values are skipped.
+                          int productID;
+                          if (int.TryParse(Server.HtmlEncode(values[i]), out productID))
+                              queryArgs.Add(productID);
                      }
                   }
                }

@@ -63,8 +63,11 @@ namespace eCommerceProductGrid.UserControls
 
          protected void GridPageNumberList_SelectedIndexChanged(object sender, EventArgs e)
          {
-             // The dropdown values must be integer page sizes.
-             gridBicycles.PageSize = Convert.ToInt32(this.GridPageNumberList.SelectedValue);
+             // The dropdown values must be integer page sizes. The page index moves to the page
+             // that holds the first row shown, so it never points past the last page.
+             int pageSize = Convert.ToInt32(this.GridPageNumberList.SelectedValue);
+             gridBicycles.PageIndex = gridBicycles.PageIndex * gridBicycles.PageSize / pageSize;
+             gridBicycles.PageSize = pageSize;
              gridBicycles.DataBind();
          }
 

@@ -65,10 +65,13 @@ namespace eCommereProductGrid.Domain
                     command.Parameters.Add(new SqlParameter("@Count", SqlDbType.Int, 4));
                     command.Parameters["@Count"].Value = maximumRows;
 
+                    command.Parameters.Add(new SqlParameter("@SortExpression", SqlDbType.VarChar, 64));
+                    command.Parameters["@SortExpression"].Value = SortExpression ?? string.Empty;
+
                     SqlDataAdapter adapter = new SqlDataAdapter(command);
                     connection.Open();
-                    // Only the requested page of rows is fetched, so the sort below orders rows
-                    // within this page, not across the whole catalog.
+                    // The procedure sorts the whole catalog before it takes the requested page, so
+                    // the sort below keeps that order within the page.
                     adapter.Fill(displaySet, "Bicycles");
                 }
             }

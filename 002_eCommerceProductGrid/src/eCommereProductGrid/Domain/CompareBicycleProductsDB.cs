@@ -19,14 +19,15 @@ namespace eCommereProductGrid.Domain
         #region Public Methods
 
         /// <summary>
-        /// Counts entries in a comma separated list; an empty string still counts as one, and
-        /// duplicates are counted each time.
+        /// Counts the numeric entries in a comma separated list, the ones that
+        /// AddProductComparisonValues stores; duplicates are counted each time.
         /// </summary>
         public static int CountBicycles(string QueryValues)
         {
             string[] ProductIDs = QueryValues.Split(',');
 
-            return ProductIDs.Length;
+            int productIDNumber;
+            return ProductIDs.Count(ProductID => int.TryParse(ProductID, out productIDNumber));
         }
 
         /// <summary>
@@ -68,6 +69,11 @@ namespace eCommereProductGrid.Domain
 
                 foreach (string ProductID in ProductIDs)
                 {
+                    // A non-numeric entry is no product, so it is skipped.
+                    int productIDNumber;
+                    if (!int.TryParse(ProductID, out productIDNumber))
+                        continue;
+
                     SqlCommand ParameterCommand = connection.CreateCommand();
                     ParameterCommand.CommandText = "AddProductComparisonParameter";
                     ParameterCommand.CommandType = CommandType.StoredProcedure;
@@ -83,9 +89,7 @@ namespace eCommereProductGrid.Domain
                     SqlParameter ProductIDValue =
                         ParameterCommand.Parameters.Add(new SqlParameter("@ProductID",
                                                                          SqlDbType.Int, 4));
-                    // The ID text is given to an Int parameter, so a non-numeric entry fails when
-                    // the command executes.
-                    ProductIDValue.Value = ProductID;
+                    ProductIDValue.Value = productIDNumber;
 
                     ParameterCommand.ExecuteNonQuery();
                     connection.Close();
