@@ -41,7 +41,7 @@ GO
 CREATE PROCEDURE GetAllProductsPaged
     @Start int,
     @Count int,
-    @SortExpression varchar(64) = ''
+    @SortExpression varchar(64)
 AS
 SELECT * FROM (SELECT *, ROW_NUMBER() OVER (ORDER BY
         CASE @SortExpression WHEN 'LinkTitle' THEN LinkTitle WHEN 'BrandName' THEN BrandName WHEN 'ModelName' THEN ModelName WHEN 'Color' THEN Color END,
