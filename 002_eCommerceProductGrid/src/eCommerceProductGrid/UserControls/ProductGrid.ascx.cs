@@ -126,9 +126,8 @@ namespace eCommerceProductGrid.UserControls
 
                  TableCell cell = e.Row.Cells[2];
 
-                 // The found controls are swapped by name: this label is the one with the
-                 // "summaryExpanded" ID, and it gets the "less" link.
-                 Label summaryCollapsed = (Label)(cell.FindControl("summaryExpanded"));
+                 // The full summary gets the "less" link.
+                 Label summaryExpanded = (Label)(cell.FindControl("summaryExpanded"));
 
                  HtmlGenericControl collapsedDiv = (HtmlGenericControl)(cell.FindControl("collapsedDiv"));
 
@@ -143,13 +142,11 @@ namespace eCommerceProductGrid.UserControls
                                     + "</script>)";
 
 
-                 string text = summaryCollapsed.Text;
-                 summaryCollapsed.Text += clickScript;
+                 summaryExpanded.Text += clickScript;
 
-                 // This label, with the "summaryCollapsed" ID, holds the shortened text with the
-                 // "more" link.
-                 Label summaryExpanded = (Label)(cell.FindControl("summaryCollapsed"));
-                 string expandedText = summaryExpanded.Text;
+                 // The collapsed summary holds the shortened text with the "more" link.
+                 Label summaryCollapsed = (Label)(cell.FindControl("summaryCollapsed"));
+                 string expandedText = summaryCollapsed.Text;
 
                  // split off the first portion of the text string, 
                  // up to the first closest empty space after character 75
@@ -178,17 +175,16 @@ namespace eCommerceProductGrid.UserControls
                                                + "}"
                                                + "</script>)";
 
-                         summaryExpanded.Text = shownText + "..." + showmoreScript;
+                         summaryCollapsed.Text = shownText + "..." + showmoreScript;
                     }
                  }
 
                  // register the gridview row
 
-                 HtmlGenericControl genericControl = (HtmlGenericControl)(cell.FindControl("genericControl"));
-                 HtmlGenericControl toggleControl = genericControl;  
+                 HtmlGenericControl toggleControl = (HtmlGenericControl)(cell.FindControl("genericControl"));
 
                  toggleControl.InnerHtml = "<script language=\"javascript\" type=\"text/javascript\">registerToggle('"
-                                  + collapsedDiv.ClientID + "', '" + expandedDiv.ClientID.ToString()
+                                  + collapsedDiv.ClientID + "', '" + expandedDiv.ClientID
                                   + "');</script>";
 
                  // bind the datarow data to the use on the aspx page
