@@ -12,8 +12,8 @@ namespace DatabaseImageInsert {
     class Program {
         public string GetMimeContentType(string filename) {
             // The extension is everything after the last dot, in any case: "a.b.PNG" yields "png".
-            int indexer = filename.LastIndexOf('.');
-            string extension = filename.Substring(indexer + 1, filename.Length - indexer - 1);
+            int dotIndex = filename.LastIndexOf('.');
+            string extension = filename.Substring(dotIndex + 1, filename.Length - dotIndex - 1);
             string MimeType = string.Empty;
 
             switch (extension.ToLowerInvariant()) {
@@ -84,10 +84,10 @@ namespace DatabaseImageInsert {
                                 byte[] imageInformation = memStream.ToArray();
 
                                 //Images named "small" go to the grid page columns, all others to the product page columns
-                                int pageIndex = image.Name.LastIndexOf('.');
+                                int dotIndex = image.Name.LastIndexOf('.');
                                 // Tests the part of the name before the extension's dot:
                                 // "bike1small.jpg" ends with "small" and goes to the grid columns.
-                                if (image.Name.Substring(0, pageIndex).ToLower().EndsWith("small")) {
+                                if (image.Name.Substring(0, dotIndex).ToLower().EndsWith("small")) {
                                     updateCommand.CommandText = @"UPDATE BicycleProduct
                                                                 SET GridPageImage = @GridPageImage, GridPageImageName = @GridPageImageName,
                                                                 ImageContentType = @ImageContentType WHERE ProductId = @ProductId";
