@@ -88,7 +88,7 @@ namespace eCommerceProductGrid.UserControls
                 {
                     // List.Remove drops only the first matching ID, so a duplicated ID still
                     // appears once after removal.
-                    queryArgs.Remove(Convert.ToInt32((string)e.CommandArgument));
+                    queryArgs.Remove(Convert.ToInt32(e.CommandArgument));
                     Response.Redirect("~/ComparePage.aspx?" + ParseQueryArgs());
                 }
             }
