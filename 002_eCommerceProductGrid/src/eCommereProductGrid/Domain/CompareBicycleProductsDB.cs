@@ -140,8 +140,8 @@ namespace eCommereProductGrid.Domain
                 adapter.Fill(displaySet, "Product");
             }
 
-            DataView sortedView = displaySet.Tables[0].DefaultView;
-            foreach (DataRowView drv in sortedView)
+            DataView productView = displaySet.Tables[0].DefaultView;
+            foreach (DataRowView drv in productView)
             {
                 BicycleProduct product = new BicycleProduct((string)drv["BrandName"],
                                                             (string)drv["Color"],
